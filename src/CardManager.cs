@@ -140,10 +140,8 @@ public class CardManager : MonoBehaviour {
             HexLegal legalHexCC = legalHex.GetComponent<HexLegal>();
 
             // A multi-tile card needs that many free adjacent legal cells so its extra tiles can
-            // spawn; zero shows every marker.
-            if (legalHexCC.legalNeighbours.Count >= minLegalNeighbours) {
-                legalHex.SetActive(true);
-            }
+            // spawn; markers with fewer are hidden, and zero shows every marker.
+            legalHex.SetActive(legalHexCC.legalNeighbours.Count >= minLegalNeighbours);
         }
     }
 

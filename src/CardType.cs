@@ -1,0 +1,7 @@
+// The order indexes HexCard.cardSymbols and HexCard.cardColors.
+public enum CardType {
+    Manufacturing,
+    Marketing,
+    Administration,
+    Sales
+}
