@@ -115,13 +115,21 @@ public static class Program {
             screen.AppendLine("  " + i + " " + hexCard.cardName + ", $" + hexCard.cost + "m, " + EdgeColour(card)
                 + (card.GetComponent<PlaceHexButton>().isClickable ? ", clickable" : ""));
         }
-        // Placed tiles are the cards outside the queue.
-        screen.AppendLine("Board: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<HexCard>()
-            .Where(c => c.transform.parent == null).Select(c => c.cardName + " " + c.x + "," + c.y)));
-        screen.AppendLine("Markers shown: " + string.Join(" ", UnityEngine.Object.FindObjectsOfType<HexLegal>().Select(m => m.x + "," + m.y)));
+        screen.AppendLine("Board: " + string.Join(", ", Board()));
+        screen.AppendLine("Markers shown: " + string.Join(" ", Markers()));
         screen.AppendLine("Camera: " + Point(scene.camera.transform.position) + ", size " + scene.camera.orthographicSize.ToString("0.00", invariant));
         screen.AppendLine("Credits: " + Point(scene.credits.transform.position));
         return screen.ToString();
+    }
+
+    // Placed tiles are the cards outside the queue.
+    public static string[] Board () {
+        return UnityEngine.Object.FindObjectsOfType<HexCard>().Where(c => c.transform.parent == null)
+            .Select(c => c.cardName + " " + c.x + "," + c.y).ToArray();
+    }
+
+    public static string[] Markers () {
+        return UnityEngine.Object.FindObjectsOfType<HexLegal>().Select(m => m.x + "," + m.y).ToArray();
     }
 
     static string EdgeColour (Transform card) {

@@ -22,15 +22,6 @@ public class GameTests {
         return scene.cardQueue.transform.GetChild(slot).GetComponent<HexCard>();
     }
 
-    static string[] Markers () {
-        return UnityEngine.Object.FindObjectsOfType<HexLegal>().Select(m => m.x + "," + m.y).ToArray();
-    }
-
-    static string[] Board () {
-        return UnityEngine.Object.FindObjectsOfType<HexCard>().Where(c => c.transform.parent == null)
-            .Select(c => c.cardName + " " + c.x + "," + c.y).ToArray();
-    }
-
     // Skips turns until the card is in a playable slot; the seed fixes the draws.
     static int Draw (Scene scene, string cardName) {
         for (int turn = 0; turn < 8; turn++) {
@@ -65,9 +56,9 @@ public class GameTests {
         Scene scene = Program.Start(1);
 
         Run(scene, "select 0");
-        Assert.Equal(new[] { "24,25", "26,25", "25,26", "26,26", "25,24", "26,24" }, Markers());
+        Assert.Equal(new[] { "24,25", "26,25", "25,26", "26,26", "25,24", "26,24" }, Program.Markers());
         Run(scene, "select 0");
-        Assert.Empty(Markers());
+        Assert.Empty(Program.Markers());
     }
 
     [Fact]
@@ -76,18 +67,18 @@ public class GameTests {
 
         Run(scene, "select 0", "place 26 25");
 
-        Assert.Equal(new[] { "Headquarters 25,25", "Assembly Plant 26,25" }, Board());
+        Assert.Equal(new[] { "Headquarters 25,25", "Assembly Plant 26,25" }, Program.Board());
         Assert.Equal(10 - 3 + 2, Game.money);
         Assert.Equal(11, Game.turnsLeft);
         Assert.Equal(3, StatsManager.current.construction);
         Assert.Equal("Months Before Audit: 11", Game.turnsLeftText.text);
         Assert.Equal(new[] { "Quality Assurance", "Franchise" }, new[] { Card(scene, 0).cardName, Card(scene, 1).cardName });
         Assert.Equal(4, scene.cardQueue.transform.childCount);
-        Assert.Empty(Markers());
+        Assert.Empty(Program.Markers());
 
         Run(scene, "select 0");
-        Assert.Contains("27,25", Markers());
-        Assert.DoesNotContain("26,25", Markers());
+        Assert.Contains("27,25", Program.Markers());
+        Assert.DoesNotContain("26,25", Program.Markers());
     }
 
     [Fact]
@@ -100,7 +91,7 @@ public class GameTests {
         Assert.Equal("Franchise", Card(scene, 1).cardName);
         Assert.Equal(11, Game.money);
         Assert.Equal(11, Game.turnsLeft);
-        Assert.Equal(new[] { "Headquarters 25,25" }, Board());
+        Assert.Equal(new[] { "Headquarters 25,25" }, Program.Board());
     }
 
     [Fact]
@@ -113,7 +104,7 @@ public class GameTests {
         Assert.True(scene.bailoutWindow.activeSelf);
         Run(scene, "bailout");
 
-        Assert.Contains("Government Bailout!", Board().Last());
+        Assert.Contains("Government Bailout!", Program.Board().Last());
         Assert.Equal(-9 + 10 + 1, Game.money);
         Assert.Equal(1 + 10 + 1, StatsManager.current.revenue);
         Assert.Equal(10, Game.turnsLeft);
@@ -164,13 +155,13 @@ public class GameTests {
         Scene scene = Program.Start(1);
 
         Run(scene, "select 2");
-        Assert.Empty(Markers());
+        Assert.Empty(Program.Markers());
 
         Game.money = 5;
         Run(scene, "select 0");
-        Assert.Equal(6, Markers().Length);
+        Assert.Equal(6, Program.Markers().Length);
         Run(scene, "select 1");
-        Assert.Empty(Markers());
+        Assert.Empty(Program.Markers());
     }
 
     [Fact]
@@ -212,12 +203,12 @@ public class GameTests {
         int slot = Draw(scene, "Mega Mall");
 
         Run(scene, "select " + (1 - slot));
-        Assert.Contains("26,26", Markers());
+        Assert.Contains("26,26", Program.Markers());
         Run(scene, "select " + slot);
 
-        Assert.DoesNotContain("26,26", Markers());
+        Assert.DoesNotContain("26,26", Program.Markers());
         Assert.All(UnityEngine.Object.FindObjectsOfType<HexLegal>(), m => Assert.True(m.legalNeighbours.Count >= 2));
-        Assert.Equal(12, Markers().Length);
+        Assert.Equal(12, Program.Markers().Length);
     }
 
     [Fact]
@@ -251,14 +242,14 @@ public class GameTests {
         Game.turnsLeft = 1;
         Run(scene, "bailout");
         Assert.True(Game.IsGameOver());
-        string[] board = Board();
+        string[] board = Program.Board();
         Game.money = 100;
 
         // Selecting still shows markers, but placing on one is refused.
         Run(scene, "bailout", "skip", "select 0");
-        Run(scene, "place " + Markers()[0].Replace(',', ' '));
+        Run(scene, "place " + Program.Markers()[0].Replace(',', ' '));
 
-        Assert.Equal(board, Board());
+        Assert.Equal(board, Program.Board());
         Assert.Equal(100, Game.money);
         Assert.Equal(0, Game.turnsLeft);
     }
