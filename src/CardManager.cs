@@ -616,7 +616,7 @@ public class CardManager : MonoBehaviour {
         CreateCard("Mars Mining Co.", CardType.Manufacturing, "Offshore", 18, 0, 0, "+5¤ per Adjacent\n" + SYM_MANU(), 
                 (c) => { CA_AdjacentType(c, CardType.Manufacturing, 5, 0); });
 
-        CreateCard("Assembly Plant", CardType.Manufacturing, string.Empty, 3, 1, 0, string.Empty, Foo);
+        CreateCard("Assembly Plant", CardType.Manufacturing, string.Empty, 3, 1, 0, string.Empty, NoAbility);
 
         // The turnsInPlay check skips the turn the reactor is placed, since priority abilities run
         // before turnsInPlay is raised.
@@ -641,15 +641,15 @@ public class CardManager : MonoBehaviour {
         cardPrototypes_deck.Add("Chemical Plant2", cardPrototypes["Chemical Plant"]);
         cardPrototypes_deck.Add("Chemical Plant3", cardPrototypes["Chemical Plant"]);
 
-        CreateCard("Pharmaceuticals", CardType.Manufacturing, "Chemical", 8, 1, 0, string.Empty, Foo);
+        CreateCard("Pharmaceuticals", CardType.Manufacturing, "Chemical", 8, 1, 0, string.Empty, NoAbility);
 
-        CreateCard("Cosmetics Co.", CardType.Manufacturing, "Chemical", 10, 1, 1, string.Empty, Foo);
+        CreateCard("Cosmetics Co.", CardType.Manufacturing, "Chemical", 10, 1, 1, string.Empty, NoAbility);
 
-        CreateCard("Sweat Shop", CardType.Manufacturing, "Offshore", 0, 1, -1, string.Empty, Foo);
+        CreateCard("Sweat Shop", CardType.Manufacturing, "Offshore", 0, 1, -1, string.Empty, NoAbility);
 
-        CreateCard("Social Media Presence", CardType.Marketing, "Internet", 5, -1, 2, string.Empty, Foo);
+        CreateCard("Social Media Presence", CardType.Marketing, "Internet", 5, -1, 2, string.Empty, NoAbility);
 
-        CreateCard("Marketing Firm", CardType.Marketing, "Media", 8, -2, 3, string.Empty, Foo);
+        CreateCard("Marketing Firm", CardType.Marketing, "Media", 8, -2, 3, string.Empty, NoAbility);
 
         CreateCard("Viral Video", CardType.Marketing, "Internet", 10, 0, 0, "SPREADS ON ITS OWN\nIncreases Stock by 5.", 
                 (c) => {
@@ -674,9 +674,9 @@ public class CardManager : MonoBehaviour {
         CreateCard("Strip Mall", CardType.Sales, string.Empty, 7, 1, 0, "+1¤ per Adjacent\n" + SYM_SALES(), 
                 (c) => { CA_AdjacentType(c, CardType.Sales, 1, 0); });
 
-        CreateCard("Department Store", CardType.Sales, string.Empty, 12, 3, 0, string.Empty, Foo);
+        CreateCard("Department Store", CardType.Sales, string.Empty, 12, 3, 0, string.Empty, NoAbility);
 
-        CreateCard("Mail-Order Service", CardType.Sales, string.Empty, 3, 1, 0, string.Empty, Foo);
+        CreateCard("Mail-Order Service", CardType.Sales, string.Empty, 3, 1, 0, string.Empty, NoAbility);
 
         CreateCard("e-Commerce Site", CardType.Sales, "Internet", 10, 1, 1, "+1¤ per Adjacent\n[Internet]", 
                 (c) => { CA_AdjacentKeyword(c, "Internet", 1, 0); });
@@ -697,15 +697,15 @@ public class CardManager : MonoBehaviour {
         CreateCard("Export Hub", CardType.Sales, "Offshore", 20, 1, 1, "+3¤ per Adjacent" + SYM_MANU(), 
                 (c) => { CA_AdjacentType(c, CardType.Manufacturing, 3, 0); });
 
-        CreateCard("Headquarters", CardType.Administration, "Office", 0, 1, 0, string.Empty, Foo);
+        CreateCard("Headquarters", CardType.Administration, "Office", 0, 1, 0, string.Empty, NoAbility);
         cardPrototypes_deck.Remove("Headquarters");
 
         CreateCard("Human Resources", CardType.Administration, "Office", 5, -1, 0, "+1▲ for Adjacent\n" + SYM_ADMIN(), 
             (c) => { CA_AdjacentType(c, CardType.Administration, 0, 1); });
 
-        CreateCard("Legal Team", CardType.Administration, "Office", 15, -2, 3, string.Empty, Foo);
+        CreateCard("Legal Team", CardType.Administration, "Office", 15, -2, 3, string.Empty, NoAbility);
 
-        CreateCard("Executive Offices", CardType.Administration, "Office", 15, -3, 5, string.Empty, Foo);
+        CreateCard("Executive Offices", CardType.Administration, "Office", 15, -3, 5, string.Empty, NoAbility);
 
         CreateCard("Corporate Retreat", CardType.Administration, string.Empty, 10, 0, 2, "+2▲ per Adjacent\n[Offshore]", 
                 (c) => { CA_AdjacentKeyword(c, "Offshore", 0, 2); });
@@ -739,9 +739,9 @@ public class CardManager : MonoBehaviour {
         CreateCard("Quality Assurance", CardType.Administration, "Office", 8, 0, 0, "+2¤ per Adjacent\n" + SYM_MANU(), 
                 (c) => { CA_AdjacentType(c, CardType.Manufacturing, 2, 0); });
 
-        CreateCard("Employee Housing", CardType.Administration, string.Empty, 5, 1, 0, string.Empty, Foo);
+        CreateCard("Employee Housing", CardType.Administration, string.Empty, 5, 1, 0, string.Empty, NoAbility);
 
-        CreateCard("Government Bailout!", CardType.Administration, string.Empty, -10, 0, -2, "Too big to Fail!", Foo);
+        CreateCard("Government Bailout!", CardType.Administration, string.Empty, -10, 0, -2, "Too big to Fail!", NoAbility);
         cardPrototypes_deck.Remove("Government Bailout!");
 
         CreateCard("Bribe Senator", CardType.Administration, "Crime", 20, 0, 0, "Gain 4 Months\nBefore Audit", 
@@ -781,7 +781,7 @@ public class CardManager : MonoBehaviour {
     }
 
 //----- CARD ABILITIES -----
-    public void Foo (HexCard card) {}
+    public void NoAbility (HexCard card) {}
 
     void CA_AdjacentType (HexCard card, CardType neighbour_type, int income_mod, int growth_mod) {
         foreach (HexCard neighbour in card.neighbours) {
