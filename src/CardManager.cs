@@ -58,7 +58,7 @@ public class CardManager : MonoBehaviour {
     }
 
     void AddCardToQueue(string cardName) {
-        GameObject cardGO = (GameObject) Instantiate(cardPrototypes_deck[cardName].gameObject);
+        GameObject cardGO = Instantiate(cardPrototypes_deck[cardName].gameObject);
         cardGO.name = cardName;
         cardGO.GetComponentInChildren<TextMesh>(true).text = cardPrototypes_deck[cardName].cardName;
         cardGO.SetActive(true);
@@ -171,42 +171,42 @@ public class CardManager : MonoBehaviour {
         // placed; cells touching more tiles already received a marker from an earlier placement,
         // so Add would throw on a duplicate key.
         if (GetHexAt(placed_x - 1, placed_y) == null && GetNeighbours(placed_x - 1, placed_y).Count == 1) {
-            GameObject hexGO = (GameObject) Instantiate(legalHexPrefab, CoordToWorld(placed_x - 1, placed_y), Quaternion.identity);
+            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x - 1, placed_y), Quaternion.identity);
             hexGO.GetComponent<HexLegal>().x = placed_x - 1;
             hexGO.GetComponent<HexLegal>().y = placed_y;
             legalHexes.Add(hexGO.GetComponent<HexLegal>().x+"_"+hexGO.GetComponent<HexLegal>().y, hexGO);
         }
 
         if (GetHexAt(placed_x + 1, placed_y) == null && GetNeighbours(placed_x + 1, placed_y).Count == 1) {
-            GameObject hexGO = (GameObject) Instantiate(legalHexPrefab, CoordToWorld(placed_x + 1, placed_y), Quaternion.identity);
+            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x + 1, placed_y), Quaternion.identity);
             hexGO.GetComponent<HexLegal>().x = placed_x + 1;
             hexGO.GetComponent<HexLegal>().y = placed_y;
             legalHexes.Add(hexGO.GetComponent<HexLegal>().x+"_"+hexGO.GetComponent<HexLegal>().y, hexGO);
         }
 
         if (GetHexAt(placed_x - 1 + ua, placed_y + 1) == null && GetNeighbours(placed_x - 1 + ua, placed_y + 1).Count == 1) {
-            GameObject hexGO = (GameObject) Instantiate(legalHexPrefab, CoordToWorld(placed_x - 1 + ua, placed_y + 1), Quaternion.identity);
+            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x - 1 + ua, placed_y + 1), Quaternion.identity);
             hexGO.GetComponent<HexLegal>().x = placed_x - 1 + ua;
             hexGO.GetComponent<HexLegal>().y = placed_y+1;
             legalHexes.Add(hexGO.GetComponent<HexLegal>().x+"_"+hexGO.GetComponent<HexLegal>().y, hexGO);
         }
 
         if (GetHexAt(placed_x + ua, placed_y + 1) == null && GetNeighbours(placed_x + ua, placed_y + 1).Count == 1) {
-            GameObject hexGO = (GameObject) Instantiate(legalHexPrefab, CoordToWorld(placed_x + ua, placed_y + 1), Quaternion.identity);
+            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x + ua, placed_y + 1), Quaternion.identity);
             hexGO.GetComponent<HexLegal>().x = placed_x + ua;
             hexGO.GetComponent<HexLegal>().y = placed_y+1;
             legalHexes.Add(hexGO.GetComponent<HexLegal>().x+"_"+hexGO.GetComponent<HexLegal>().y, hexGO);
         }
 
         if (GetHexAt(placed_x-1 + ua, placed_y - 1) == null && GetNeighbours(placed_x-1 + ua, placed_y-1).Count == 1) {
-            GameObject hexGO = (GameObject) Instantiate(legalHexPrefab, CoordToWorld(placed_x - 1 + ua, placed_y-1), Quaternion.identity);
+            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x - 1 + ua, placed_y-1), Quaternion.identity);
             hexGO.GetComponent<HexLegal>().x = placed_x - 1 + ua;
             hexGO.GetComponent<HexLegal>().y = placed_y-1;
             legalHexes.Add(hexGO.GetComponent<HexLegal>().x+"_"+hexGO.GetComponent<HexLegal>().y, hexGO);
         }
 
         if (GetHexAt(placed_x + ua, placed_y-1) == null && GetNeighbours(placed_x + ua, placed_y-1).Count == 1) {
-            GameObject hexGO = (GameObject) Instantiate(legalHexPrefab, CoordToWorld(placed_x + ua, placed_y-1), Quaternion.identity);
+            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x + ua, placed_y-1), Quaternion.identity);
             hexGO.GetComponent<HexLegal>().x = placed_x + ua;
             hexGO.GetComponent<HexLegal>().y = placed_y-1;
             legalHexes.Add(hexGO.GetComponent<HexLegal>().x+"_"+hexGO.GetComponent<HexLegal>().y, hexGO);
@@ -476,7 +476,7 @@ public class CardManager : MonoBehaviour {
         // Placed tiles lose their coloured edge, so SetEdgeColor must only be used on queue cards.
         Destroy(cardGO.transform.Find("HexCardBackground(Clone)/TileBackground-Edge").gameObject);
 
-        List<HexCard> neighbour = GetNeighbours((int) x, (int) y);
+        List<HexCard> neighbour = GetNeighbours(x, y);
         cardGO.GetComponent<HexCard>().neighbours = neighbour;
 
         // Neighbour links are kept both ways so adjacency abilities on older tiles also see the
@@ -492,7 +492,7 @@ public class CardManager : MonoBehaviour {
     GameObject SpawnCard(HexCard cardPrototype, int x, int y) {
         if (GameManager.current.IsGameOver()) {return null;}
 
-        GameObject cardGO = (GameObject) Instantiate(cardPrototype.gameObject, CoordToWorld(x, y), Quaternion.identity);
+        GameObject cardGO = Instantiate(cardPrototype.gameObject, CoordToWorld(x, y), Quaternion.identity);
         cardGO.GetComponent<PlaceHexButton>().isClickable = false;
         cardGO.GetComponent<PlaceHexButton>().desiredPosition = cardGO.transform.localPosition;
         cardGO.name = cardPrototype.cardName+"_"+x+"_"+y;
@@ -529,7 +529,7 @@ public class CardManager : MonoBehaviour {
         GameObject prototype = new GameObject(name);
         prototype.transform.SetParent(this.transform);
 
-        GameObject cardBack = (GameObject) Instantiate(cardBackPrefab);
+        GameObject cardBack = Instantiate(cardBackPrefab);
         cardBack.transform.SetParent(prototype.transform, false);
 
         HexCard hexCard_p = prototype.AddComponent<HexCard>();
