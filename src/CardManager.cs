@@ -89,21 +89,21 @@ public class CardManager : MonoBehaviour {
 
     void RefreshCardQueue() {
         for (int i=0; i<cardQueueInstance.transform.childCount; i++) {
-            Transform cardGO = cardQueueInstance.transform.GetChild(i);
+            Transform cardTransform = cardQueueInstance.transform.GetChild(i);
             // Queue slots are laid out so the playable cards sit left of centre. Example with 2
             // playable: slots get x = -1.5, -0.5, 0.5, 1.5.
-            cardGO.GetComponent<PlaceHexButton>().desiredPosition = new Vector3(i - numberPlayableCards + 0.5f, 0, 0);
+            cardTransform.GetComponent<PlaceHexButton>().desiredPosition = new Vector3(i - numberPlayableCards + 0.5f, 0, 0);
 
             if (i >= numberPlayableCards) {
-                cardGO.GetComponent<PlaceHexButton>().isClickable = false;
-                SetEdgeColor(cardGO.gameObject, Color.grey);
+                cardTransform.GetComponent<PlaceHexButton>().isClickable = false;
+                SetEdgeColor(cardTransform.gameObject, Color.grey);
             } else {
-                cardGO.GetComponent<PlaceHexButton>().isClickable = true;
+                cardTransform.GetComponent<PlaceHexButton>().isClickable = true;
 
-                if (cardGO.GetComponent<HexCard>().cost > GameManager.current.money) {
-                    SetEdgeColor(cardGO.gameObject, Color.red);
+                if (cardTransform.GetComponent<HexCard>().cost > GameManager.current.money) {
+                    SetEdgeColor(cardTransform.gameObject, Color.red);
                 } else {
-                    SetEdgeColor(cardGO.gameObject, Color.green);
+                    SetEdgeColor(cardTransform.gameObject, Color.green);
                 }
             }
         }
@@ -163,9 +163,10 @@ public class CardManager : MonoBehaviour {
         }
 
         // Odd rows sit half a hex to the right (see CoordToWorld), so the diagonal neighbours of
-        // row y are at x-1+ua and x+ua, where ua is 1 on odd rows and 0 on even ones. Example: on
-        // row 3 the upper neighbours of x=10 are x=10 and x=11; on row 4 they are x=9 and x=10.
-        int ua = placed_y % 2;
+        // row y are at x-1+oddRow and x+oddRow, where oddRow is 1 on odd rows and 0 on even ones.
+        // Example: on row 3 the upper neighbours of x=10 are x=10 and x=11; on row 4 they are x=9
+        // and x=10.
+        int oddRow = placed_y % 2;
 
         // A marker is only created when the empty cell touches exactly one tile, the one just
         // placed; cells touching more tiles already received a marker from an earlier placement,
@@ -184,30 +185,30 @@ public class CardManager : MonoBehaviour {
             legalHexes.Add(hexGO.GetComponent<HexLegal>().x+"_"+hexGO.GetComponent<HexLegal>().y, hexGO);
         }
 
-        if (GetHexAt(placed_x - 1 + ua, placed_y + 1) == null && GetNeighbours(placed_x - 1 + ua, placed_y + 1).Count == 1) {
-            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x - 1 + ua, placed_y + 1), Quaternion.identity);
-            hexGO.GetComponent<HexLegal>().x = placed_x - 1 + ua;
+        if (GetHexAt(placed_x - 1 + oddRow, placed_y + 1) == null && GetNeighbours(placed_x - 1 + oddRow, placed_y + 1).Count == 1) {
+            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x - 1 + oddRow, placed_y + 1), Quaternion.identity);
+            hexGO.GetComponent<HexLegal>().x = placed_x - 1 + oddRow;
             hexGO.GetComponent<HexLegal>().y = placed_y+1;
             legalHexes.Add(hexGO.GetComponent<HexLegal>().x+"_"+hexGO.GetComponent<HexLegal>().y, hexGO);
         }
 
-        if (GetHexAt(placed_x + ua, placed_y + 1) == null && GetNeighbours(placed_x + ua, placed_y + 1).Count == 1) {
-            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x + ua, placed_y + 1), Quaternion.identity);
-            hexGO.GetComponent<HexLegal>().x = placed_x + ua;
+        if (GetHexAt(placed_x + oddRow, placed_y + 1) == null && GetNeighbours(placed_x + oddRow, placed_y + 1).Count == 1) {
+            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x + oddRow, placed_y + 1), Quaternion.identity);
+            hexGO.GetComponent<HexLegal>().x = placed_x + oddRow;
             hexGO.GetComponent<HexLegal>().y = placed_y+1;
             legalHexes.Add(hexGO.GetComponent<HexLegal>().x+"_"+hexGO.GetComponent<HexLegal>().y, hexGO);
         }
 
-        if (GetHexAt(placed_x-1 + ua, placed_y - 1) == null && GetNeighbours(placed_x-1 + ua, placed_y-1).Count == 1) {
-            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x - 1 + ua, placed_y-1), Quaternion.identity);
-            hexGO.GetComponent<HexLegal>().x = placed_x - 1 + ua;
+        if (GetHexAt(placed_x-1 + oddRow, placed_y - 1) == null && GetNeighbours(placed_x-1 + oddRow, placed_y-1).Count == 1) {
+            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x - 1 + oddRow, placed_y-1), Quaternion.identity);
+            hexGO.GetComponent<HexLegal>().x = placed_x - 1 + oddRow;
             hexGO.GetComponent<HexLegal>().y = placed_y-1;
             legalHexes.Add(hexGO.GetComponent<HexLegal>().x+"_"+hexGO.GetComponent<HexLegal>().y, hexGO);
         }
 
-        if (GetHexAt(placed_x + ua, placed_y-1) == null && GetNeighbours(placed_x + ua, placed_y-1).Count == 1) {
-            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x + ua, placed_y-1), Quaternion.identity);
-            hexGO.GetComponent<HexLegal>().x = placed_x + ua;
+        if (GetHexAt(placed_x + oddRow, placed_y-1) == null && GetNeighbours(placed_x + oddRow, placed_y-1).Count == 1) {
+            GameObject hexGO = Instantiate(legalHexPrefab, CoordToWorld(placed_x + oddRow, placed_y-1), Quaternion.identity);
+            hexGO.GetComponent<HexLegal>().x = placed_x + oddRow;
             hexGO.GetComponent<HexLegal>().y = placed_y-1;
             legalHexes.Add(hexGO.GetComponent<HexLegal>().x+"_"+hexGO.GetComponent<HexLegal>().y, hexGO);
         }
@@ -234,16 +235,16 @@ public class CardManager : MonoBehaviour {
 
     List<HexCard> GetNeighbours(int x, int y) {
         List<HexCard> n = new List<HexCard>();
-        int ua = y%2;
+        int oddRow = y%2;
 
         n.Add(GetHexAt(x-1, y));
         n.Add(GetHexAt(x+1, y));
 
-        n.Add(GetHexAt(x-1+ua, y + 1));
-        n.Add(GetHexAt(x  +ua, y + 1));
+        n.Add(GetHexAt(x-1+oddRow, y + 1));
+        n.Add(GetHexAt(x  +oddRow, y + 1));
 
-        n.Add(GetHexAt(x-1+ua, y - 1));
-        n.Add(GetHexAt(x  +ua, y - 1));
+        n.Add(GetHexAt(x-1+oddRow, y - 1));
+        n.Add(GetHexAt(x  +oddRow, y - 1));
 
         // Clean list
         int i = 0;
@@ -261,7 +262,7 @@ public class CardManager : MonoBehaviour {
 
     List<HexLegal> GetLegalNeighbours (int x, int y) {
         List<HexLegal> n = new List<HexLegal>();
-        int ua = y % 2;
+        int oddRow = y % 2;
 
         // A missing key throws KeyNotFoundException, which is swallowed, so only cells that hold a
         // marker end up in the list.
@@ -275,20 +276,20 @@ public class CardManager : MonoBehaviour {
         }
 
         try {
-            n.Add(legalHexes[(x-1+ua)+"_"+(y + 1)].GetComponent<HexLegal>());
+            n.Add(legalHexes[(x-1+oddRow)+"_"+(y + 1)].GetComponent<HexLegal>());
         } catch {
         }
         try {
-            n.Add(legalHexes[(x + ua)+"_"+(y + 1)].GetComponent<HexLegal>());
+            n.Add(legalHexes[(x + oddRow)+"_"+(y + 1)].GetComponent<HexLegal>());
         } catch {
         }
 
         try {
-            n.Add(legalHexes[(x-1+ua) + "_" + (y - 1)].GetComponent<HexLegal>());
+            n.Add(legalHexes[(x-1+oddRow) + "_" + (y - 1)].GetComponent<HexLegal>());
         } catch {
         }
         try {
-            n.Add(legalHexes[(x + ua) + "_" + (y - 1)].GetComponent<HexLegal>());
+            n.Add(legalHexes[(x + oddRow) + "_" + (y - 1)].GetComponent<HexLegal>());
         } catch {
         }
 
@@ -357,24 +358,24 @@ public class CardManager : MonoBehaviour {
 
         // Priority Abilities
         for (int i=0; i < cardsInPlay.Count; i++) {
-            HexCard card1 = cardsInPlay[i];
-            if (card1.cardAbility_Priority != null){
-                card1.cardAbility_Priority(card1);
+            HexCard card = cardsInPlay[i];
+            if (card.cardAbility_Priority != null){
+                card.cardAbility_Priority(card);
             }
         }
 
         // Tile Abilities
         for (int i=0; i < cardsInPlay.Count; i++) {
-            HexCard card2 = cardsInPlay[i];
+            HexCard card = cardsInPlay[i];
 
-            GameManager.current.ChangeMoney(card2, card2.income, true);
-            GameManager.current.ChangeShareValue(card2, card2.growth);
+            GameManager.current.ChangeMoney(card, card.income, true);
+            GameManager.current.ChangeShareValue(card, card.growth);
 
-            if (card2.cardAbility != null){
-                card2.cardAbility(card2);
+            if (card.cardAbility != null){
+                card.cardAbility(card);
             }
 
-            card2.turnsInPlay++;
+            card.turnsInPlay++;
         }
 
         // Decrease Turns Left
@@ -431,14 +432,14 @@ public class CardManager : MonoBehaviour {
 
         Tooltip.current.gameObject.SetActive(false);
 
-        GameObject card2 = SpawnCard(cardPrototypes["Government Bailout!"], 
+        GameObject bailoutGO = SpawnCard(cardPrototypes["Government Bailout!"], 
             randomHexGO.GetComponent<HexLegal>().x, randomHexGO.GetComponent<HexLegal>().y);
         // The bailout's cost is negative, so subtracting it gives money, and the negated cost is
         // added to revenue.
-        GameManager.current.ChangeMoney(card2.GetComponent<HexCard>(), -cardPrototypes["Government Bailout!"].cost, false);
+        GameManager.current.ChangeMoney(bailoutGO.GetComponent<HexCard>(), -cardPrototypes["Government Bailout!"].cost, false);
         StatsManager.current.revenue += -cardPrototypes["Government Bailout!"].cost;
 
-        card2.transform.localPosition = card2.GetComponent<PlaceHexButton>().desiredPosition + new Vector3(5, -5, 0);
+        bailoutGO.transform.localPosition = bailoutGO.GetComponent<PlaceHexButton>().desiredPosition + new Vector3(5, -5, 0);
 
         ProcessTurn();
     }
@@ -476,12 +477,12 @@ public class CardManager : MonoBehaviour {
         // Placed tiles lose their coloured edge, so SetEdgeColor must only be used on queue cards.
         Destroy(cardGO.transform.Find("HexCardBackground(Clone)/TileBackground-Edge").gameObject);
 
-        List<HexCard> neighbour = GetNeighbours(x, y);
-        cardGO.GetComponent<HexCard>().neighbours = neighbour;
+        List<HexCard> neighbours = GetNeighbours(x, y);
+        cardGO.GetComponent<HexCard>().neighbours = neighbours;
 
         // Neighbour links are kept both ways so adjacency abilities on older tiles also see the
         // new tile.
-        foreach (HexCard n in neighbour) {
+        foreach (HexCard n in neighbours) {
             n.neighbours.Add(cardGO.GetComponent<HexCard>());
         }
 
