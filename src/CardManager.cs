@@ -595,16 +595,16 @@ public class CardManager : MonoBehaviour {
     /// declaration order of these helpers.
     /// </summary>
     string SYM_MANU() {
-        return HexCard.cardSymbols[0];
+        return HexCard.cardSymbols[(int) CardType.Manufacturing];
     }
     string SYM_MARK() {
-        return HexCard.cardSymbols[1];
+        return HexCard.cardSymbols[(int) CardType.Marketing];
     }
     string SYM_SALES() {
-        return HexCard.cardSymbols[3];
+        return HexCard.cardSymbols[(int) CardType.Sales];
     }
     string SYM_ADMIN() {
-        return HexCard.cardSymbols[2];
+        return HexCard.cardSymbols[(int) CardType.Administration];
     }
 
     void CreateCardPrototypes() {
